@@ -25,7 +25,6 @@ namespace Norrorel.NetMessage
                     }
                     else if (status == NetConnectionStatus.Disconnected)
                     {
-                        // A dropped connection fails its waits at once instead of at their limit.
                         ResponseBase.HandleOPRDisconnectError(msg.SenderConnection);
                         listener.OnDisconnected(msg.ReadString());
                     }

@@ -1,5 +1,5 @@
-// Stand-in for Lidgren.Network, which no registry here serves: peers within one process, with
-// only the members that the library, its example and tests call. Messages carry real bytes.
+// Stand-in for Lidgren.Network, which no registry here serves: peers in one process, with only
+// the members that are called.
 using System.Collections.Generic;
 using System.IO;
 
@@ -57,9 +57,8 @@ namespace Lidgren.Network
 
     public class NetPeer
     {
-        // The peers started in this process, by port.
-        private static readonly Dictionary<int, NetPeer> started = new Dictionary<int, NetPeer>();
-        internal readonly Queue<NetIncomingMessage> waiting = new Queue<NetIncomingMessage>();
+        private static Dictionary<int, NetPeer> started = new Dictionary<int, NetPeer>();
+        internal Queue<NetIncomingMessage> waiting = new Queue<NetIncomingMessage>();
 
         public NetPeer(NetPeerConfiguration config)
         {
@@ -75,11 +74,9 @@ namespace Lidgren.Network
 
         public NetConnection Connect(string host, int port)
         {
-            NetConnection local = new NetConnection(this);
-            local.remote = new NetConnection(started[port]);
-            local.remote.remote = local;
+            NetConnection local = new NetConnection { Peer = this };
+            local.remote = new NetConnection { Peer = started[port], remote = local };
             local.SetStatus(NetConnectionStatus.Connected, "");
-            local.remote.SetStatus(NetConnectionStatus.Connected, "");
             return local;
         }
 
@@ -90,7 +87,7 @@ namespace Lidgren.Network
 
         public void SendMessage(NetOutgoingMessage msg, NetConnection recipient, NetDeliveryMethod method)
         {
-            recipient.remote.Queue(NetIncomingMessageType.Data, msg);
+            recipient.remote.Peer.waiting.Enqueue(new NetIncomingMessage(NetIncomingMessageType.Data, msg, recipient.remote));
         }
 
         public NetIncomingMessage ReadMessage()
@@ -103,33 +100,25 @@ namespace Lidgren.Network
     {
         internal NetConnection remote;
 
-        internal NetConnection(NetPeer peer)
-        {
-            Peer = peer;
-        }
-
-        public NetPeer Peer { get; private set; }
+        public NetPeer Peer { get; internal set; }
         public NetConnectionStatus Status { get; private set; }
 
         public void Disconnect(string byeMessage)
         {
             SetStatus(NetConnectionStatus.Disconnected, byeMessage);
-            remote.SetStatus(NetConnectionStatus.Disconnected, byeMessage);
         }
 
+        // Both ends change, each queuing the status byte and the reason at its peer.
         internal void SetStatus(NetConnectionStatus status, string reason)
         {
-            Status = status;
-            NetOutgoingMessage msg = new NetOutgoingMessage();
-            msg.Write((byte)status);
-            msg.Write(reason);
-            Queue(NetIncomingMessageType.StatusChanged, msg);
-        }
-
-        // Queues the message at this end's peer, as sent by this end's connection.
-        internal void Queue(NetIncomingMessageType type, NetOutgoingMessage content)
-        {
-            Peer.waiting.Enqueue(new NetIncomingMessage(type, content, this));
+            foreach (NetConnection end in new[] { this, remote })
+            {
+                end.Status = status;
+                NetOutgoingMessage msg = new NetOutgoingMessage();
+                msg.Write((byte)status);
+                msg.Write(reason);
+                end.Peer.waiting.Enqueue(new NetIncomingMessage(NetIncomingMessageType.StatusChanged, msg, end));
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine, which can't run here: only the members that the library, its
-// example and tests call. The engine's frame is MonoBehaviour.RunFrame(), which the caller runs.
+// Stand-in for the Unity engine, with only the members that are called.
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -8,7 +7,7 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        HideInHierarchy = 1
+        HideInHierarchy
     }
 
     public class Object
@@ -41,11 +40,11 @@ namespace UnityEngine
 
     public class MonoBehaviour : Object
     {
-        private static readonly List<IEnumerator> running = new List<IEnumerator>();
+        private static List<IEnumerator> running = new List<IEnumerator>();
 
         public GameObject gameObject { get; internal set; }
 
-        // Runs the routine up to its first yield; RunFrame moves it on from there.
+        // Runs up to the first yield; each frame moves it on.
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine.MoveNext())
@@ -55,6 +54,7 @@ namespace UnityEngine
             return new Coroutine();
         }
 
+        // The caller runs each frame.
         public static void RunFrame()
         {
             foreach (IEnumerator routine in running.ToArray())
@@ -82,7 +82,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        private static readonly Stopwatch clock = Stopwatch.StartNew();
+        private static Stopwatch clock = Stopwatch.StartNew();
 
         public static float realtimeSinceStartup
         {

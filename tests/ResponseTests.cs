@@ -1,7 +1,5 @@
 using Lidgren.Network;
 using Norrorel.NetMessage;
-using System;
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -24,33 +22,28 @@ public class ResponseTests : INetListener
         }
     }
 
-    private readonly NetPeer server = Start(14240);
-    private readonly NetPeer client = Start(14241);
-    private readonly NetConnection clientSide;
-    private readonly NetConnection serverSide;
-    private readonly List<string> heard = new List<string>();
+    private NetPeer server = new NetPeer(new NetPeerConfiguration("test") { Port = 14240 });
+    private NetPeer client = new NetPeer(new NetPeerConfiguration("test"));
+    private NetConnection clientSide, serverSide, other;
+    private string heard = "";
 
     public ResponseTests()
     {
+        server.Start();
+        client.Start();
         clientSide = client.Connect("localhost", 14240);
         serverSide = server.ReadMessage().SenderConnection;
+        other = client.Connect("localhost", 14240);
     }
 
     void INetListener.OnConnected()
     {
-        heard.Add("connected");
+        heard += "connected, ";
     }
 
     void INetListener.OnDisconnected(string reason)
     {
-        heard.Add("disconnected: " + reason);
-    }
-
-    private static NetPeer Start(int port)
-    {
-        NetPeer peer = new NetPeer(new NetPeerConfiguration("test") { Port = port });
-        peer.Start();
-        return peer;
+        heard += "disconnected: " + reason;
     }
 
     private void Reply(int reqID, OPRErrorCode code, params object[] values)
@@ -66,66 +59,50 @@ public class ResponseTests : INetListener
         NetMessageDispatcher.Dispatch(client, this);
     }
 
-    private static void WaitBriefly(ResponseBase resp)
-    {
-        resp.WaitUntilDone(0.05f);
-        while (!resp.IsDone)
-        {
-            MonoBehaviour.RunFrame();
-        }
-    }
-
     [Fact]
-    public void OkReplyFillsValuesInOrderWithRegisteredTypes()
+    public void ReplyFillsValuesInOrderOnlyWhenOk()
     {
-        NetSerializers.Register(typeof(Version), msg => new Version(msg.ReadString()), (obj, msg) => msg.Write(obj.ToString()));
-        object[] values = { 7, "seven", true, 1.5f, new Version(1, 2) };
-        TestResponse resp = new TestResponse(clientSide, typeof(int), typeof(string), typeof(bool), typeof(float), typeof(Version));
+        NetSerializers.Register(typeof(byte), msg => msg.ReadByte(), (obj, msg) => msg.Write((byte)obj));
+        object[] values = { 7, "seven", true, 1.5f, (byte)9 };
+        TestResponse resp = new TestResponse(clientSide, typeof(int), typeof(string), typeof(bool), typeof(float), typeof(byte));
         Reply(resp.reqID, OPRErrorCode.Ok, values);
-        Assert.True(resp.IsSucceeded && resp.succeeded);
+        Assert.True(resp.succeeded);
         Assert.Equal(values, resp.Values);
         resp.WaitUntilDone();
         Assert.True(resp.IsSucceeded);
+
+        TestResponse failed = new TestResponse(clientSide, typeof(int));
+        Reply(failed.reqID, OPRErrorCode.ServerError);
+        Assert.True(failed.IsDone && !failed.IsSucceeded);
+        Assert.Equal(typeof(int), failed.Values[0]);
     }
 
     [Fact]
-    public void ServerErrorDecodesNothing()
+    public void WaitEndsTimeOutOnLiveConnectionAndDisconnectedOnDroppedOne()
     {
-        TestResponse resp = new TestResponse(clientSide, typeof(int));
-        Reply(resp.reqID, OPRErrorCode.ServerError);
-        Assert.True(resp.IsDone);
-        Assert.False(resp.IsSucceeded);
-        Assert.Equal(typeof(int), resp.Values[0]);
-    }
-
-    [Fact]
-    public void WaitTimesOutOnLiveConnectionAndLateReplyLands()
-    {
-        TestResponse resp = new TestResponse(clientSide, typeof(int));
-        WaitBriefly(resp);
-        Assert.Equal((sbyte)OPRErrorCode.TimeOut, resp.ReturnCode);
-        Reply(resp.reqID, OPRErrorCode.Ok, 3);
-        Assert.Equal(3, resp.Values[0]);
-    }
-
-    [Fact]
-    public void WaitOnDroppedConnectionEndsDisconnected()
-    {
-        TestResponse resp = new TestResponse(clientSide, typeof(int));
-        clientSide.Disconnect("gone");
-        WaitBriefly(resp);
-        Assert.Equal((sbyte)OPRErrorCode.Disconnected, resp.ReturnCode);
+        TestResponse live = new TestResponse(clientSide, typeof(int));
+        TestResponse dropped = new TestResponse(other, typeof(int));
+        other.Disconnect("gone");
+        live.WaitUntilDone(0.05f);
+        dropped.WaitUntilDone(0.05f);
+        while (!live.IsDone || !dropped.IsDone)
+        {
+            MonoBehaviour.RunFrame();
+        }
+        Assert.Equal((sbyte)OPRErrorCode.TimeOut, live.ReturnCode);
+        Assert.Equal((sbyte)OPRErrorCode.Disconnected, dropped.ReturnCode);
+        Reply(live.reqID, OPRErrorCode.Ok, 3);
+        Assert.Equal(3, live.Values[0]);
     }
 
     [Fact]
     public void DispatchedDisconnectFailsOnlyThatConnectionsWaits()
     {
-        NetConnection other = client.Connect("localhost", 14240);
         TestResponse dropped = new TestResponse(clientSide, typeof(int));
         TestResponse kept = new TestResponse(other, typeof(int));
         serverSide.Disconnect("bye");
         NetMessageDispatcher.Dispatch(client, this);
-        Assert.Equal(new[] { "connected", "connected", "disconnected: bye" }, heard);
+        Assert.Equal("connected, connected, disconnected: bye", heard);
         Assert.Equal((sbyte)OPRErrorCode.Disconnected, dropped.ReturnCode);
         Assert.False(kept.IsDone);
         Reply(dropped.reqID, OPRErrorCode.Ok, 1);
