@@ -7,7 +7,7 @@ namespace Norrorel.NetMessage
     /// </summary>
     public class ReturnResponseBase
     {
-        private sbyte returnCode;
+        protected sbyte returnCode;
         protected object[] returnObjArr;
         public sbyte ReturnCode { get { return returnCode; } }
 
