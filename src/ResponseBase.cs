@@ -85,7 +85,7 @@ namespace Norrorel.NetMessage
             // The code is set only after decoding, so a waiter never sees IsDone while values are
             // still being filled in.
             returnCode = retCode;
-            if (succeedAction != null)
+            if (retCode == (sbyte)OPRErrorCode.Ok && succeedAction != null)
             {
                 succeedAction();
             }

@@ -73,7 +73,7 @@ public class ResponseTests : INetListener
 
         TestResponse failed = new TestResponse(clientSide, typeof(int));
         Reply(failed.reqID, OPRErrorCode.ServerError);
-        Assert.True(failed.IsDone && !failed.IsSucceeded);
+        Assert.True(failed.IsDone && !failed.IsSucceeded && !failed.succeeded);
         Assert.Equal(typeof(int), failed.Values[0]);
     }
 
