@@ -10,12 +10,12 @@ namespace Norrorel.NetMessage
         /// <summary>
         /// Creates the hidden host on first use, so callers need no object in the scene.
         /// </summary>
-        public static Coroutine Start(IEnumerator ienumrator)
+        public static Coroutine Start(IEnumerator routine)
         {
             if (instance == null)
                 init();
 
-            return instance.StartCoroutine(ienumrator);
+            return instance.StartCoroutine(routine);
         }
 
         public static void init()
