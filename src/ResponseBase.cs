@@ -117,11 +117,11 @@ namespace Norrorel.NetMessage
             // Zero or a negative limit means the default, for example ConnectionTimeout 25 gives
             // 26 seconds.
             float actualTimeout = forceTimeOut <= 0 ? m_timeOut : forceTimeOut;
-            float crntTime = Time.realtimeSinceStartup;
+            float startTime = Time.realtimeSinceStartup;
             while (!IsDone)
             {
                 // Real time is used so scaling game time does not stretch the wait.
-                if (Time.realtimeSinceStartup > crntTime + actualTimeout)
+                if (Time.realtimeSinceStartup > startTime + actualTimeout)
                 {
                     if (connection.Status == NetConnectionStatus.Connected)
                     {
