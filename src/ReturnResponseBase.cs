@@ -1,4 +1,3 @@
-using Lidgren.Network;
 
 namespace Norrorel.NetMessage
 {
