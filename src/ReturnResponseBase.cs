@@ -1,4 +1,3 @@
-
 namespace Norrorel.NetMessage
 {
     /// <summary>
